@@ -136,14 +136,14 @@ public class BRISALIOService : IDisposable
                 var handshake = await resp.Content.ReadAsAsync<Handshake>();
                 App.CanRegister = handshake.AllowRegister;
                 App.RemoteClientVersion = handshake.ClientVersion ?? "0.0.0.0";
-                return handshake.Version == LOCAL_VERSION ? TestResult.Ok : TestResult.ClientUpdateAvailable;
+                return handshake.Version == LOCAL_VERSION ? TestResult.Ok : TestResult.InvalidVersion;
             }
         }
         catch (HttpRequestException exc) when (exc.HttpRequestError == HttpRequestError.SecureConnectionError)
         {
-            return TestResult.SecureConnectionError;
+            return TestResult.CertificateError;
         }
-        return TestResult.Failed;
+        return TestResult.Error;
     }
 
     public async Task<List<string>> GetServers()
@@ -164,11 +164,11 @@ public class BRISALIOService : IDisposable
         catch(Exception exc)
         {
             SentrySdk.CaptureException(exc);
-            return ResetPasswordResult.Failed;
+            return ResetPasswordResult.Error;
         }
         
         if (resp.IsSuccessStatusCode)
-            return ResetPasswordResult.Requested;
+            return ResetPasswordResult.Success;
 
         try
         {
@@ -176,7 +176,7 @@ public class BRISALIOService : IDisposable
         }
         catch
         {
-            return ResetPasswordResult.Failed;
+            return ResetPasswordResult.Error;
         }
     }
 
@@ -209,14 +209,14 @@ public class BRISALIOService : IDisposable
         catch (Exception exc)
         {
             SentrySdk.CaptureException(exc);
-            return LoginResult.Disconnected;
+            return LoginResult.Error;
         }
 
         if (resp.IsSuccessStatusCode)
         {
             var response = await resp.Content.ReadFromJsonAsync<RestApi.LoginResponse>().ConfigureAwait(false);
             if (response == null) 
-                return LoginResult.Disconnected;
+                return LoginResult.Error;
 
             if (response.Result != LoginResult.Success) 
                 return response.Result;
@@ -245,7 +245,7 @@ public class BRISALIOService : IDisposable
 
         if (resp.StatusCode == HttpStatusCode.Unauthorized)
             return await resp.Content.ReadAsAsync<LoginResult>();
-        return LoginResult.Disconnected;
+        return LoginResult.Error;
     }
 
     public async Task<RegisterResult> RegisterUser(string username, string password, string email, string machineId)
@@ -256,12 +256,12 @@ public class BRISALIOService : IDisposable
                 new RegisterRequest(username, password, email)
             ).ConfigureAwait(false);
 
-            return await resp.Content.ReadFromJsonAsync<RegisterResult?>().ConfigureAwait(false) ?? RegisterResult.Misc;
+            return await resp.Content.ReadFromJsonAsync<RegisterResult?>().ConfigureAwait(false) ?? RegisterResult.Error;
         } catch(Exception exc) {
             SentrySdk.CaptureException(exc);
         }
 
-        return RegisterResult.Misc;
+        return RegisterResult.Error;
     }
 
     public async Task<ApiResponseHandler<bool>> Logout()
@@ -456,11 +456,12 @@ public class BRISALIOService : IDisposable
             using (var r = new BinaryReader(await resp.Content.ReadAsStreamAsync().ConfigureAwait(false)))
             {
                 int eventLength;
+                bool routineChanged = false;
                 try
                 {
                     eventLength = r.ReadInt32();
 
-                    App.ClientData.TrainsLock.EnterReadLock();
+                    App.ClientData.TrainsLock.EnterWriteLock();
                     for (int i = 0; i < eventLength; i++)
                     {
                         var trainEvent = BinaryDeserializer.ReadEvent(r);
@@ -468,13 +469,17 @@ public class BRISALIOService : IDisposable
                         if (train == null)
                         {
                             // Routine changed, we need to download the new gvd!
-                            return await GetGVD();
+                            routineChanged = true;
+                            break;
                         }
                         train.Events.Add(trainEvent);
                     }
-                    for (int i = 0; i < App.ClientData.Trains.Count; i++)
-                        App.ClientData.Trains[i].ComputeStops();
-                    App.ClientData.LastEvent = r.ReadUInt64();
+                    if (!routineChanged)
+                    {
+                        for (int i = 0; i < App.ClientData.Trains.Count; i++)
+                            App.ClientData.Trains[i].ComputeStops();
+                        App.ClientData.LastEvent = r.ReadUInt64();
+                    }
                 }
                 catch
                 {
@@ -483,8 +488,11 @@ public class BRISALIOService : IDisposable
                 }
                 finally
                 {
-                    App.ClientData.TrainsLock.ExitReadLock();
+                    App.ClientData.TrainsLock.ExitWriteLock();
                 }
+
+                if (routineChanged)
+                    return await GetGVD();
 
                 int dispatchersLength;
                 try
@@ -729,7 +737,7 @@ public class BRISALIOService : IDisposable
         App.LastServerError = new ServerErrorLog(SentrySdk.CaptureMessage($"Server error response {handler.Response.GetString()} (Status code: {(int)handler.StatusCode} Message: {handler.Message})", SentryLevel.Warning), DateTime.Now, handler.Response);
 
         // Return on server errors
-        if (handler.Response == RestApi.ApiResponse.Failed || handler.Response == RestApi.ApiResponse.NotImplemented)
+        if (handler.Response == RestApi.ApiResponse.Error || handler.Response == RestApi.ApiResponse.ServerError)
             return handler;
 
         IsOnline = false;
@@ -741,7 +749,7 @@ public class BRISALIOService : IDisposable
     private ApiResponseHandler<TResult> ProcessDisconnectedResponse<TResult>()
     {
         IsOnline = false;
-        return new ApiResponseHandler<TResult>(ApiResponse.Disconnected, HttpStatusCode.RequestTimeout, default);
+        return new ApiResponseHandler<TResult>(ApiResponse.ConnectionError, HttpStatusCode.RequestTimeout, default);
     }
 
     private void NotifyLoggedOut(IApiResponseHandler responseHandler)

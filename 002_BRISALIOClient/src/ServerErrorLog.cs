@@ -3,7 +3,6 @@ namespace BRISALIO.Client
     using Sentry;
     using System;
     using BRISALIO.Client.Localization;
-    using BRISALIO.Client.Templates;
     using BRISALIO.RestApi;
 
     internal struct ServerErrorLog(SentryId eventId, DateTime time, ApiResponse response)

@@ -64,6 +64,7 @@ namespace BRISALIO.Client.Pages
             InitializeComponent();
             _stations = new Dictionary<int, List<Ellipse>>();
             CustomScroll.Data = data;
+            CustomScroll.ScrollChanged += CustomScroll_ScrollChanged;
             serverLabel.Content = string.Format(Strings.ServerDescriptor, App.ClientData.Server.ToUpper() + " [" + Settings.Default.ServerURL.TrimEnd('/').Replace("https://", null, StringComparison.InvariantCultureIgnoreCase).Replace("http://", null, StringComparison.InvariantCultureIgnoreCase) + "]");
             Version version = Assembly.GetExecutingAssembly().GetName().Version ?? new Version(0, 0, 0);
             versionString.Content = string.Format(Strings.VersionDescriptor, version.ToString(3));
@@ -161,7 +162,7 @@ namespace BRISALIO.Client.Pages
                             MenuItem menuItemDispatchersHistory = new()
                             {
                                 Header = Strings.DispatchersHistory,
-                                Visibility = App.ClientData.User?.Role >= Sp2Role.Admin ? Visibility.Visible : Visibility.Collapsed,
+                                Visibility = App.ClientData.User?.Role >= UserRole.Administrator ? Visibility.Visible : Visibility.Collapsed,
                             };
 
                             menuItemDispatchersHistory.Click += (object _, RoutedEventArgs _) =>

@@ -239,7 +239,7 @@ public partial class CreatePanelWindow : Window {
 
             if (!IsPointOnScreen(onScreenCoords)) continue;
 
-            if (currentNode.Station.PointType == PointType.Border) {
+            if (currentNode.Station.PointType == PointType.Other) {
                 TextBlock borderIndicator = new() {
                     Text = "\uEA39", Foreground = GetStationBrush(currentNode.Station), FontSize = OTHER_DIAMETER * Scale,
                     FontFamily = (FontFamily)FindResource("IconFont"), FontWeight = FontWeights.Bold,
@@ -261,7 +261,7 @@ public partial class CreatePanelWindow : Window {
                 MapCanvas.Children.Add(nodeEllipse);
             }
 
-            if (currentNode.Station.PointType == PointType.General) {
+            if (currentNode.Station.PointType == PointType.MainStation) {
                 var station = new TextBlock {
                     Text = currentNode.Station.Name,
                     Foreground = NAME_BRUSH,
@@ -326,26 +326,26 @@ public partial class CreatePanelWindow : Window {
         var brush = GetStationBrush(node.Station);
 
         switch (node.Station.PointType) {
-            case PointType.General:
+            case PointType.MainStation:
                 ellipse.Width = MAIN_STATION_DIAMETER * Scale;
                 ellipse.Height = MAIN_STATION_DIAMETER * Scale;
                 ellipse.Fill = brush;
                 break;
 
-            case PointType.Regular:
+            case PointType.Station:
                 ellipse.Width = STATION_DIAMETER * Scale;
                 ellipse.Height = STATION_DIAMETER * Scale;
                 ellipse.Fill = brush;
                 break;
 
-            case PointType.Hiddenpoint:
+            case PointType.Junction:
                 ellipse.Width = STATION_DIAMETER * Scale;
                 ellipse.Height = STATION_DIAMETER * Scale;
                 ellipse.Stroke = brush;
                 ellipse.StrokeThickness = 3;
                 break;
 
-            case PointType.Border:
+            case PointType.Other:
                 break;
 
             default:

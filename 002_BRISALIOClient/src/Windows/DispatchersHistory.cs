@@ -49,7 +49,7 @@ namespace BRISALIO.Client.Windows
         {
             if (Station.SelectedItem is not ApiStation station || Date.SelectedDate == null) { return; }
             var response = await App.Service.GetDispatchers(station.ID, Date.SelectedDate.Value);
-            if (response.Response == ApiResponse.Success && response.Result != null)
+            if (response.Response == ApiResponse.Ok && response.Result != null)
             {
                 DispatchersView.Dispatcher.Invoke(() =>
                 {

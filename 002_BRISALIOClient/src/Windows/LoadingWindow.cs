@@ -2,10 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Hashing;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using BRISALIO.Client.Localization;
 using BRISALIO.RestApi;
+using Microsoft.Win32;
 
 namespace BRISALIO.Client.Windows
 {
@@ -71,7 +73,7 @@ namespace BRISALIO.Client.Windows
             {
                 bool connectionSuccess = ConnectionSettings.TryTestConnection(Settings.Default.ServerURL, out var result);
 
-                if (result == TestResult.Success || result == TestResult.VersionMismatch)
+                if (result == TestResult.Ok || result == TestResult.InvalidVersion)
                 {
                     var updateAvailable = CheckForUpdate(App.RemoteClientVersion);
                     if (updateAvailable == true)
@@ -96,12 +98,12 @@ namespace BRISALIO.Client.Windows
                 {
                     var messageResult = MessageBoxResult.Yes;
 
-                    if (result == TestResult.Unreachable && !string.IsNullOrWhiteSpace(Settings.Default.ServerURL))
+                    if (result == TestResult.Error && !string.IsNullOrWhiteSpace(Settings.Default.ServerURL))
                     {
                         messageResult = Dispatcher.Invoke(() => MessageBox.Show(this, Strings.FailedToConnect,
                             Strings.ConnectionErrorTitle, MessageBoxButton.YesNo, MessageBoxImage.Error));
                     }
-                    else if (result == TestResult.VersionMismatch)
+                    else if (result == TestResult.InvalidVersion)
                     {
                         messageResult = Dispatcher.Invoke(() => MessageBox.Show(this, Strings.ClientVersionNotCompatible,
                             Strings.ConnectionErrorTitle, MessageBoxButton.YesNo, MessageBoxImage.Error));
@@ -119,7 +121,7 @@ namespace BRISALIO.Client.Windows
                             }
                         });
                     }
-                    else if (result != TestResult.VersionMismatch)
+                    else if (result != TestResult.InvalidVersion)
                     {
                         Environment.Exit(0);
                     }
@@ -136,12 +138,28 @@ namespace BRISALIO.Client.Windows
             App.Service ??= new BRISALIOService(Settings.Default.ServerURL);
         }
 
+        /// <summary>
+        /// Hashes facts of this machine into the device ID; false where Windows gives no machine GUID.
+        /// </summary>
+        private static bool InitSerial()
+        {
+            if (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography", "MachineGuid", null) is not string machineGuid)
+            {
+                return false;
+            }
+
+            string facts = string.Join('|', machineGuid, Environment.MachineName, Environment.ProcessorCount);
+            App.HWID = new Guid(XxHash128.Hash(Encoding.UTF8.GetBytes(facts)));
+            App.Serial = App.HWID.ToString();
+            return true;
+        }
+
         private async Task DownloadStations()
         {
             LoadingHeaderText.Content = Strings.StationsSynchronizationInProgress;
             var stationsResponse = await App.Service.GetStations();
 
-            if (stationsResponse.Response != ApiResponse.Success || stationsResponse.Result == null)
+            if (stationsResponse.Response != ApiResponse.Ok || stationsResponse.Result == null)
             {
                 _ = Dispatcher.Invoke(() => MessageBox.Show(this, Strings.FailedToSynchronizeStations,
                     Strings.ConnectionErrorTitle, MessageBoxButton.OK, MessageBoxImage.Stop));
@@ -175,7 +193,7 @@ namespace BRISALIO.Client.Windows
         {
             App.Service ??= new BRISALIOService(Settings.Default.ServerURL);
             var response = await App.Service.DownloadUpdater();
-            if (response.Response != ApiResponse.Success || response.Result == null) { return; }
+            if (response.Response != ApiResponse.Ok || response.Result == null) { return; }
 
             try
             {
@@ -200,7 +218,7 @@ namespace BRISALIO.Client.Windows
             LoadingHeaderText.Content = Strings.TimeSynchronizationInProgress;
             var timeResponse = await App.Service.GetTime();
 
-            if (timeResponse.Response != ApiResponse.Success || !timeResponse.Result)
+            if (timeResponse.Response != ApiResponse.Ok || !timeResponse.Result)
             {
                 _ = Dispatcher.Invoke(() => MessageBox.Show(this, Strings.FailedToSynchronizeTime,
                     Strings.ConnectionErrorTitle, MessageBoxButton.OK, MessageBoxImage.Stop));

@@ -160,12 +160,12 @@ public partial class SettingsWindow : Window
                 _ = Directory.CreateDirectory(RouteWindow.CACHE);
             }
 
-            _ = await Dispatcher.BeginInvoke(() => MessageBox.Show(Strings.ClearCacheSuccess, Strings.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information));
+            await Dispatcher.BeginInvoke(() => MessageBox.Show(Strings.ClearCacheSuccess, Strings.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information));
         }
         catch (Exception ex)
         {
             _ = Sentry.SentrySdk.CaptureException(ex, s => s.Level = Sentry.SentryLevel.Info);
-            _ = await Dispatcher.BeginInvoke(() => MessageBox.Show(Strings.ClearCacheFailed, Strings.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information));
+            await Dispatcher.BeginInvoke(() => MessageBox.Show(Strings.ClearCacheFailed, Strings.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information));
         }
     }
 }

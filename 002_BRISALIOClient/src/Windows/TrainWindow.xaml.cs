@@ -119,7 +119,7 @@ namespace BRISALIO.Client.Windows
                 if (!currentTrainStop.IsCancelledArr && currentTrainStop.IsCancelledDep)
                 {
                     string stationName = GetStationName(currentTrainStop);
-                    TrainEvent lastBan = _train.Events.LastOrDefault(x => x.Type == TrainEventType.Ban);
+                    TrainEvent lastBan = _train.Events.LastOrDefault(x => x.Type == TrainEventType.Cancellation);
                     TrainBans.Items.Add(new BanItem(stationName, lastBan?.Timestamp.ToString(TIME_PATTERN) ?? string.Empty, Strings.TrainTermination));
                     break;
                 }
@@ -129,7 +129,7 @@ namespace BRISALIO.Client.Windows
                     // Means that this stop is also a station (e.g. ilegal termination)
                     string endStation = GetStationName(currentTrainStop);
                     string startStation = GetStationName(_train.TrainStops[i - 1]);
-                    TrainEvent lastBan = _train.Events.LastOrDefault(x => x.Type == TrainEventType.Ban);
+                    TrainEvent lastBan = _train.Events.LastOrDefault(x => x.Type == TrainEventType.Cancellation);
                     TrainBans.Items.Add(new BanItem(startStation + " - " + endStation, lastBan?.Timestamp.ToString(TIME_PATTERN) ?? string.Empty, Strings.TrainTermination));
                     break;
                 }
@@ -326,8 +326,8 @@ namespace BRISALIO.Client.Windows
 
                 U = stop.StopType switch
                 {
-                    TimetableStopType.PH => "ph",
-                    TimetableStopType.PT => "pt",
+                    TimetableStopType.CommercialStop => "ph",
+                    TimetableStopType.OtherStop => "pt",
                     _ => string.Empty
                 };
 

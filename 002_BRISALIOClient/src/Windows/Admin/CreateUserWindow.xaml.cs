@@ -13,12 +13,12 @@ public partial class CreateUserWindow : Window
 	private static readonly Dictionary<UserRole, string> _roles = new()
 	{
 		{ UserRole.Banned, Localization.Strings.UserRoleBanned },
-		{ UserRole.Anonymous, Localization.Strings.UserRoleAnonymous },
-		{ UserRole.Basic, Localization.Strings.UserRoleBasic },
+		{ UserRole.AnonymousUser, Localization.Strings.UserRoleAnonymous },
+		{ UserRole.BasicUser, Localization.Strings.UserRoleBasic },
 		{ UserRole.Dispatcher, Localization.Strings.UserRoleDispatcher },
 		{ UserRole.Supervisor, Localization.Strings.UserRoleSupervisor },
 		{ UserRole.SystemManager, Localization.Strings.UserRoleSystemManager },
-		{ UserRole.Root, Localization.Strings.UserRoleAdmin }
+		{ UserRole.Administrator, Localization.Strings.UserRoleAdmin }
 	};
 
 
@@ -27,7 +27,7 @@ public partial class CreateUserWindow : Window
 	{
 		InitializeComponent();
 		Role.ItemsSource = _roles;
-		Role.SelectedValue = UserRole.Basic;
+		Role.SelectedValue = UserRole.BasicUser;
 		Role.SelectedValuePath = nameof(KeyValuePair<,>.Key);
 		Role.DisplayMemberPath = nameof(KeyValuePair<,>.Value);
 	}

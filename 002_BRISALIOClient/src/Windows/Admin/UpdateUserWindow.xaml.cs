@@ -15,12 +15,12 @@ public partial class UpdateUserWindow : Window
 	private static readonly Dictionary<UserRole, string> _roles = new()
 	{
 		{ UserRole.Banned, Localization.Strings.UserRoleBanned },
-		{ UserRole.Anonymous, Localization.Strings.UserRoleAnonymous },
-		{ UserRole.Basic, Localization.Strings.UserRoleBasic },
+		{ UserRole.AnonymousUser, Localization.Strings.UserRoleAnonymous },
+		{ UserRole.BasicUser, Localization.Strings.UserRoleBasic },
 		{ UserRole.Dispatcher, Localization.Strings.UserRoleDispatcher },
 		{ UserRole.Supervisor, Localization.Strings.UserRoleSupervisor },
 		{ UserRole.SystemManager, Localization.Strings.UserRoleSystemManager },
-		{ UserRole.Root, Localization.Strings.UserRoleAdmin }
+		{ UserRole.Administrator, Localization.Strings.UserRoleAdmin }
 	};
 
 	private readonly UserRecord _user;

@@ -91,7 +91,7 @@ namespace BRISALIO.Client.Windows.Admin
             bool onlineOnly = Dispatcher.Invoke(() => OnlineOnly.IsOn);
 
             var userResponse = await App.Service.GetUsers(onlineOnly);
-            if (userResponse.Response == ApiResponse.OK)
+            if (userResponse.Response == ApiResponse.Ok)
             {
                 Users.ItemsSource = userResponse.Result?.Select(x => new UserRecord2(x)).ToList();
 
