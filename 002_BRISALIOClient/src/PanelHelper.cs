@@ -125,6 +125,19 @@ namespace BRISALIO.Client
                 ( (IPanelWindow)window ).LoadPanel(route, created);
             }
         }
+        /// <summary>
+        /// Shows the panel in the window's host in place of the panel it showed, which closes.
+        /// </summary>
+        internal static void ShowPanel(Window window, System.Windows.Controls.ContentControl host, RoutePage route)
+        {
+            if (host.Content is RoutePage old)
+            {
+                App.Panels.ClosePanel(old);
+            }
+            host.Content = route;
+            window.Title = Strings.ApplicationName + " - " + route.Data.Name;
+        }
+
         private static void PreparePanelData(PanelData data)
         {
             if (data is null)

@@ -72,6 +72,8 @@ internal class PanelManager
             foreach (RoutePage page in _pages)
             {
                 page.Refresh();
+                page.CustomScroll.BrisalioCanvas.ShowSideRunningTrains = Settings.Default.ShowSideRunningTrains;
+                page.SetSideRunningTrains();
                 page.CustomScroll.BrisalioCanvas.Update(true);
             }
         }).Task;

@@ -65,6 +65,7 @@ namespace BRISALIO.Client.Pages
             _stations = new Dictionary<int, List<Ellipse>>();
             CustomScroll.Data = data;
             CustomScroll.ScrollChanged += CustomScroll_ScrollChanged;
+            SetSideRunningTrains();
             serverLabel.Content = string.Format(Strings.ServerDescriptor, App.ClientData.Server.ToUpper() + " [" + Settings.Default.ServerURL.TrimEnd('/').Replace("https://", null, StringComparison.InvariantCultureIgnoreCase).Replace("http://", null, StringComparison.InvariantCultureIgnoreCase) + "]");
             Version version = Assembly.GetExecutingAssembly().GetName().Version ?? new Version(0, 0, 0);
             versionString.Content = string.Format(Strings.VersionDescriptor, version.ToString(3));

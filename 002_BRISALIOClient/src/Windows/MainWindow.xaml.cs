@@ -26,10 +26,7 @@ public partial class MainWindow : Window, IPanelWindow
 
     public void LoadPanel(RoutePage route, bool created)
     {
-        if (PanelHost.Content is RoutePage old)
-            App.Panels.ClosePanel(old);
-        PanelHost.Content = route;
-        Title = Strings.ApplicationName + " - " + route.Data.Name;
+        PanelHelper.ShowPanel(this, PanelHost, route);
         SaveAsItem.IsEnabled = ClosePanelItem.IsEnabled = true;
     }
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using BRISALIO.Client.Localization;
 using BRISALIO.Client.Pages;
 
 namespace BRISALIO.Client.Windows;
@@ -23,10 +22,7 @@ public partial class PanelWindow : Window, IPanelWindow
 
     public void LoadPanel(RoutePage route, bool created)
     {
-        if (PanelHost.Content is RoutePage old)
-            App.Panels.ClosePanel(old);
-        PanelHost.Content = route;
-        Title = Strings.ApplicationName + " - " + route.Data.Name;
+        PanelHelper.ShowPanel(this, PanelHost, route);
     }
 
     private void New_Click(object sender, RoutedEventArgs e) => PanelHelper.New(this);
