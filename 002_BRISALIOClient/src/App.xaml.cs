@@ -74,7 +74,7 @@ public partial class App : Application
     {
         if (new LoginWindow().ShowDialog() != true)
             return false;
-        VelocityService.Start();
+        VelocityService.Start(string.Format(Settings.Default.TrainListURL, ClientData.Server));
         return true;
     }
 

@@ -21,13 +21,12 @@ internal class VelocityService
     public bool IsWorking { get; private set; }
 
     /// <summary>
-    /// Starts reading the list of App.ClientData.Server every few seconds; called again, it stops the former reading first.
+    /// Starts reading the list at <paramref name="url"/> every few seconds; called again, it stops the former reading first.
     /// </summary>
-    public void Start()
+    public void Start(string url)
     {
         _cts?.Cancel();
         _cts = new CancellationTokenSource();
-        string url = string.Format(Settings.Default.TrainListURL, App.ClientData.Server);
         CancellationToken token = _cts.Token;
         _ = Task.Run(() => RunAsync(url, token));
     }
