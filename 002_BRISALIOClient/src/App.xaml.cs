@@ -27,6 +27,8 @@ public partial class App : Application
     internal static string Serial { get; set; } = string.Empty;
     internal static Guid HWID { get; set; }
     internal static int OpenedWindows { get; set; }
+    /// <summary>Set when the program itself ends, so that the main window closes without asking.</summary>
+    internal static bool IsShuttingDown { get; private set; }
 
     private static bool _loggingIn;
 
@@ -49,6 +51,7 @@ public partial class App : Application
         Window = new MainWindow();
         if (!LogIn())
         {
+            IsShuttingDown = true;
             Shutdown();
             return;
         }
@@ -90,6 +93,7 @@ public partial class App : Application
                 Strings.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Warning);
             if (!LogIn())
             {
+                IsShuttingDown = true;
                 Shutdown();
                 return;
             }
@@ -110,6 +114,7 @@ public partial class App : Application
     {
         e.Handled = true;
         new ErrorWindow(SentrySdk.CaptureException(e.Exception), crash: true).ShowDialog();
+        IsShuttingDown = true;
         Shutdown(-1);
     }
 }

@@ -300,7 +300,7 @@ namespace BRISALIO.Client.Pages
             {
                 TimeCanvas.Width = Data.PanelWidth + 50;
                 const int start = -10;
-                DateTime time = App.ClientData.ServerTime.AddHours(-2);
+                DateTime time = BrisalioCanvas.Start = App.ClientData.ServerTime.AddHours(-2);
                 int elementIndex = 0;
 
                 for (int i = start; i < 500; ++i)

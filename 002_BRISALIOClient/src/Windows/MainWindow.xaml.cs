@@ -66,11 +66,12 @@ public partial class MainWindow : Window, IPanelWindow
 
     private void ReportError_Click(object sender, RoutedEventArgs e) => new ErrorWindow(null) { Owner = this }.ShowDialog();
 
-    /// <summary>Asks before closing as <see cref="Settings.CloseBehavior"/> says: always, with panel windows open, or never.</summary>
+    /// <summary>Asks before the user closes the window as <see cref="Settings.CloseBehavior"/> says: always, with panel windows open, or never.</summary>
     private void Window_Closing(object sender, CancelEventArgs e)
     {
         string? question = Settings.Default.CloseBehavior switch
         {
+            _ when App.IsShuttingDown => null,
             0 => Strings.CloseAppWarn,
             1 when App.OpenedWindows > 0 => Strings.CloseMultWindowsWarn,
             _ => null,
