@@ -91,6 +91,7 @@ public class BRISALIOService : IDisposable
             };
         }
 
+        _client?.Dispose();
         _client = new HttpClient(new SentryHttpMessageHandler(handler))
         {
             BaseAddress = new Uri(address),
@@ -122,7 +123,7 @@ public class BRISALIOService : IDisposable
 
     private async Task<HttpResponseMessage> Get(string url)
     {
-        CancellationTokenSource cancellation = new CancellationTokenSource(_client.Timeout);
+        using CancellationTokenSource cancellation = new CancellationTokenSource(_client.Timeout);
         return await _client.GetAsync(url, cancellation.Token).ConfigureAwait(false);
     }
 
@@ -459,9 +460,9 @@ public class BRISALIOService : IDisposable
                 bool routineChanged = false;
                 try
                 {
-                    eventLength = r.ReadInt32();
-
                     App.ClientData.TrainsLock.EnterWriteLock();
+
+                    eventLength = r.ReadInt32();
                     for (int i = 0; i < eventLength; i++)
                     {
                         var trainEvent = BinaryDeserializer.ReadEvent(r);
@@ -497,9 +498,9 @@ public class BRISALIOService : IDisposable
                 int dispatchersLength;
                 try
                 {
-                    dispatchersLength = r.ReadInt32();
-
                     App.ClientData.DispatchersLock.EnterWriteLock();
+
+                    dispatchersLength = r.ReadInt32();
                     for (int i = 0; i < dispatchersLength; i++)
                     {
                         Dispatcher item = BinaryDeserializer.ReadDispatcher(r);
@@ -556,7 +557,7 @@ public class BRISALIOService : IDisposable
             var time = await resp.Content.ReadAsAsync<DateTime>();
             sw.Stop();
 
-            App.ClientData.SetTime(time.AddTicks(sw.ElapsedTicks / 2));
+            App.ClientData.SetTime(time.AddTicks(sw.Elapsed.Ticks / 2));
             IsOnline = true;
             return new ApiResponseHandler<bool>(true);
         }
@@ -760,6 +761,7 @@ public class BRISALIOService : IDisposable
 
     public void Dispose()
     {
+        _timer.Dispose();
         _client.Dispose();
     }
 }

@@ -63,7 +63,8 @@ public static class GvdWriter
         w.Write(t.Id);
         w.Write(t.RunId.ToByteArray());
         w.Write(t.Number);
-        w.Write(t.Category);
+        if (t.Category.Length > 0)
+            w.Write(t.Category);
         if (t.MaxSpeed is ushort maxSpeed)
             w.Write(maxSpeed);
         w.Write(state.Velocity(t));

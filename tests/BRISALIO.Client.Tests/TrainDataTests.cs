@@ -34,17 +34,17 @@ public class TrainDataTests
 
     /// <summary>
     /// A train from station 1 to 4 as the server sends it: the category changes at station 3 and is inherited
-    /// at 2 and 4; no length flag.
+    /// at 2 and 4; no length flag, and the train's own category only where one is given.
     /// </summary>
-    private static BinaryReader TrainBytes(params Evt[] events)
+    private static BinaryReader TrainBytes(Evt[] events, string? category = "EIJ")
     {
         var stream = new MemoryStream();
         var w = new BinaryWriter(stream);
-        w.Write((byte)0b11011); // category, max speed, weight, velocity
+        w.Write((byte)(0b11010 | (category != null ? 1 : 0))); // category, max speed, weight, velocity
         w.Write(7UL);
         w.Write(RunId.ToByteArray());
         w.Write("14101");
-        w.Write("EIJ");
+        if (category != null) w.Write(category);
         w.Write((ushort)160);
         w.Write((short)87);
         w.Write((ushort)420);
@@ -55,12 +55,12 @@ public class TrainDataTests
         (int station, int? arr, int? dep, string? category)[] stops =
             [(1, null, 0, "EIJ"), (2, 10, 12, null), (3, 20, 25, "ROJ"), (4, 40, null, null)];
         w.Write((ushort)stops.Length);
-        foreach (var (station, arr, dep, category) in stops)
+        foreach (var (station, arr, dep, stopCategory) in stops)
         {
-            w.Write((byte)((arr != null ? 1 : 0) | (dep != null ? 2 : 0) | (category != null ? 4 : 0) | 16));
+            w.Write((byte)((arr != null ? 1 : 0) | (dep != null ? 2 : 0) | (stopCategory != null ? 4 : 0) | 16));
             w.Write((byte)TimetableStopType.CommercialStop);
             w.Write(station);
-            if (category != null) w.Write(category);
+            if (stopCategory != null) w.Write(stopCategory);
             if (arr != null) w.Write(T0.AddMinutes(arr.Value).Ticks);
             if (dep != null) w.Write(T0.AddMinutes(dep.Value).Ticks);
             w.Write(station + 1);
@@ -79,7 +79,7 @@ public class TrainDataTests
     [Fact]
     public void ReadTrain_ReadsFlaggedFieldsEventsAndInheritsStopCategories()
     {
-        Train train = BinaryDeserializer.ReadTrain(TrainBytes(new Evt(5, TrainEventType.Creation, 1)));
+        Train train = BinaryDeserializer.ReadTrain(TrainBytes([new Evt(5, TrainEventType.Creation, 1)]));
 
         Assert.Equal(7UL, train.ID);
         Assert.Equal(RunId, train.RunID);
@@ -92,6 +92,15 @@ public class TrainDataTests
         Assert.Equal(["EIJ", "EIJ", "ROJ", "ROJ"], train.TimetableStops.Select(x => x.Category));
         Assert.Equal(T0.AddMinutes(25), train.TimetableStops[2].Departure);
         Assert.Equal(4, train.TimetableStops[2].Track);
+    }
+
+    [Fact]
+    public void ReadTrain_ReadsNoCategoryWhereNotFlagged()
+    {
+        Train train = BinaryDeserializer.ReadTrain(TrainBytes([], category: null));
+
+        Assert.Equal(("14101", "", "EP07"), (train.Number, train.Category, train.LocoType));
+        Assert.Equal(["EIJ", "EIJ", "ROJ", "ROJ"], train.TimetableStops.Select(x => x.Category));
     }
 
     [Fact]

@@ -21,7 +21,7 @@ namespace BRISALIO.Client.Serializers
                 ID = reader.ReadUInt64(),
                 RunID = new Guid(reader.ReadBytes(16)),
                 Number = reader.ReadString(),
-                Category = reader.ReadString()
+                Category = hasCategory ? reader.ReadString() : string.Empty
             };
 
             if (hasMaxSpeed)

@@ -558,7 +558,7 @@ public partial class CreatePanelWindow : Window {
         double rightIntersection = Extensions.Interpolate(MapCanvas.ActualWidth, left, right, top, bottom);
 
         if (leftIntersection < 0 && rightIntersection < 0) return false;
-        if (leftIntersection > ActualHeight && rightIntersection > ActualHeight) return false;
+        if (leftIntersection > MapCanvas.ActualHeight && rightIntersection > MapCanvas.ActualHeight) return false;
 
         return true;
     }

@@ -45,6 +45,7 @@ namespace BRISALIO.Client.Windows
             _velocityTimer = new System.Timers.Timer(TimeSpan.FromSeconds(1));
             _velocityTimer.Elapsed += VelocityTimer_Elapsed;
             _velocityTimer.Enabled = _train.IsOnline;
+            Closed += (_, _) => _velocityTimer.Dispose();
             
             TNumber.Text = _train.Number;
             TCategoryLong.Text = _train.Category;
@@ -176,8 +177,11 @@ namespace BRISALIO.Client.Windows
 
         private void VelocityTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            GetVelocityData();
-            Dispatcher.BeginInvoke(SetVelocity);
+            Dispatcher.BeginInvoke(() =>
+            {
+                GetVelocityData();
+                SetVelocity();
+            });
         }
 
         private void SetVelocity()
@@ -447,7 +451,7 @@ namespace BRISALIO.Client.Windows
                     if (prevStationIndex == nextStationIndex)
                     {
                         // Both neighbouring events point to the same stop
-                        return App.ClientData.ServerStations.First(x => x.ID == _train.TrainStops[prevStationIndex].StationID).Name;
+                        return GetStationName(_train.TrainStops[prevStationIndex]);
                     }
 
                     var prevStop = prevStationIndex == -1

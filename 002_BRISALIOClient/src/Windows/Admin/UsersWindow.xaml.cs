@@ -20,7 +20,7 @@ namespace BRISALIO.Client.Windows.Admin
             InitializeComponent();
 
             if (App.ClientData.User is not null && ((byte)App.ClientData.User.Role) < App.UserRoleNeeded)
-                Close();
+                Dispatcher.BeginInvoke(Close);
         }
 
         protected override void OnSourceInitialized(EventArgs e)
@@ -132,7 +132,7 @@ namespace BRISALIO.Client.Windows.Admin
 
         private void Search_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            CollectionViewSource.GetDefaultView(Users.ItemsSource).Refresh();
+            CollectionViewSource.GetDefaultView(Users.ItemsSource)?.Refresh();
         }
 
         private async void OnlineOnly_Toggled(object sender, RoutedEventArgs e)
