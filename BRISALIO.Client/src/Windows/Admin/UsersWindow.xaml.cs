@@ -93,7 +93,7 @@ namespace BRISALIO.Client.Windows.Admin
             var userResponse = await App.Service.GetUsers(onlineOnly);
             if (userResponse.Response == ApiResponse.Ok)
             {
-                Users.ItemsSource = userResponse.Result?.Select(x => new UserRecord2(x)).ToList();
+                Users.ItemsSource = userResponse.Result?.Select(x => new UserItem(x)).ToList();
 
                 ICollectionView? collectionView = CollectionViewSource.GetDefaultView(Users.ItemsSource);
                 collectionView.Filter = Filter;
@@ -125,7 +125,7 @@ namespace BRISALIO.Client.Windows.Admin
             if (string.IsNullOrEmpty(Search.Text))
                 return true;
 
-            return item is UserRecord2 user &&
+            return item is UserItem user &&
                 (user.Username.IndexOf(Search.Text, StringComparison.InvariantCultureIgnoreCase) >= 0 ||
                 (user.Email != null && user.Email.IndexOf(Search.Text, StringComparison.InvariantCultureIgnoreCase) >= 0));
         }
@@ -141,12 +141,12 @@ namespace BRISALIO.Client.Windows.Admin
         }
     }
 
-    public record UserRecord2 : UserRecord
+    public record UserItem : UserRecord
     {
-        public UserRecord2(int ID, string Username, string? Email, UserRole Role)
+        public UserItem(int ID, string Username, string? Email, UserRole Role)
             : base(ID, Username, Email, Role) { }
 
-        public UserRecord2(UserRecord record) : base(record) { }
+        public UserItem(UserRecord record) : base(record) { }
 
         public string RoleString => Role.GetUserRoleString();
 
@@ -156,7 +156,7 @@ namespace BRISALIO.Client.Windows.Admin
                 builder.Append(", ");
 
             builder.Append("RoleString = ");
-            builder.Append((object?)RoleString);
+            builder.Append(RoleString);
             return true;
         }
     }
