@@ -84,7 +84,7 @@ public class BRISALIOService : IDisposable
         {
             handler.SslOptions = new SslClientAuthenticationOptions
             {
-                RemoteCertificateValidationCallback = (d, e, g, o) =>
+                RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                 {
                     return true; // We do not care about the server certificate
                 }
@@ -381,8 +381,7 @@ public class BRISALIOService : IDisposable
         {
             using (BinaryReader r = new BinaryReader(await resp.Content.ReadAsStreamAsync().ConfigureAwait(false)))
             {
-                int trainLength;
-                trainLength = r.ReadInt32();
+                int trainLength = r.ReadInt32();
                 try
                 {
                     App.ClientData.TrainsLock.EnterWriteLock();
@@ -405,8 +404,7 @@ public class BRISALIOService : IDisposable
                     App.ClientData.TrainsLock.ExitWriteLock();
                 }
 
-                int dispatcherLength;
-                dispatcherLength = r.ReadInt32();
+                int dispatcherLength = r.ReadInt32();
                 try
                 {
                     App.ClientData.DispatchersLock.EnterWriteLock();

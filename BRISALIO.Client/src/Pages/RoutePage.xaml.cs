@@ -306,20 +306,20 @@ namespace BRISALIO.Client.Pages
                 for (int i = start; i < 500; ++i)
                 {
                     int x = i * TimeScale;
-                    DateTime month = time.AddMinutes(i);
+                    DateTime minuteTime = time.AddMinutes(i);
                     if (i == 120)
                     {
                         UpdateOrCreateLine(ref elementIndex, x, Brushes.LimeGreen, 4);
-                        UpdateOrCreateTextBlock(ref elementIndex, x, month.ToString("HH:mm"), 20, Brushes.LimeGreen, FontWeights.Bold, true);
+                        UpdateOrCreateTextBlock(ref elementIndex, x, minuteTime.ToString("HH:mm"), 20, Brushes.LimeGreen, FontWeights.Bold, true);
                     }
 
-                    if (month.Minute == 0)
+                    if (minuteTime.Minute == 0)
                     {
-                        UpdateOrCreateTextBlock(ref elementIndex, x, month.ToString("HH:mm"), 20, null, FontWeights.Normal, false);
+                        UpdateOrCreateTextBlock(ref elementIndex, x, minuteTime.ToString("HH:mm"), 20, null, FontWeights.Normal, false);
                     }
-                    else if (month.Minute % 10 == 0)
+                    else if (minuteTime.Minute % 10 == 0)
                     {
-                        UpdateOrCreateTextBlock(ref elementIndex, x, month.ToString("HH:mm"), 16, null, FontWeights.Normal, false);
+                        UpdateOrCreateTextBlock(ref elementIndex, x, minuteTime.ToString("HH:mm"), 16, null, FontWeights.Normal, false);
                     }
                 }
 

@@ -48,9 +48,9 @@ namespace BRISALIO.Client.Serializers
             string? previousCategory = null;
             for (int i = 0; i < timetableStopCount; i++)
             {
-                TimetableStop stop = reader.ReadTimetableStop(out bool newPropCategory);
+                TimetableStop stop = reader.ReadTimetableStop(out bool stopHasCategory);
 
-                if (newPropCategory)
+                if (stopHasCategory)
                     previousCategory = stop.Category;
                 else
                     stop.Category = previousCategory ?? train.Category;
