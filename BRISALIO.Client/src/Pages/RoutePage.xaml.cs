@@ -107,7 +107,7 @@ namespace BRISALIO.Client.Pages
 
                     const double stationFontSize = 14;
 
-                    double y = 150 - stationFontSize / 2;
+                    double y = PanelData.TOP - stationFontSize / 2;
 
                     foreach (PanelPoint point in Data.Points.Where(x => x.IsVisible))
                     {
@@ -303,7 +303,7 @@ namespace BRISALIO.Client.Pages
                 DateTime time = BrisalioCanvas.Start = App.ClientData.ServerTime.AddHours(-2);
                 int elementIndex = 0;
 
-                for (int i = start; i < 500; ++i)
+                for (int i = start; i < PanelData.MINUTES; ++i)
                 {
                     int x = i * TimeScale;
                     DateTime minuteTime = time.AddMinutes(i);

@@ -14,7 +14,7 @@ public partial class RouteWindow : Window
     public static readonly string CACHE = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BRISALIO", "WebView2");
 
-    private const string NoView = "0";
+    internal const string NoView = "0";
 
     public RouteWindow()
     {

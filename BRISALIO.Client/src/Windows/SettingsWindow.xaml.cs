@@ -30,9 +30,9 @@ public partial class SettingsWindow : Window
         NotifyCloseAlways.IsChecked = Settings.Default.CloseBehavior == 0;
         NotifyCloseMultiple.IsChecked = Settings.Default.CloseBehavior == 1;
         NotifyCloseNever.IsChecked = Settings.Default.CloseBehavior == 2;
-        LightTheme.IsChecked = Settings.Default.DefaultAppTheme == 0;
-        GrayTheme.IsChecked = Settings.Default.DefaultAppTheme == 1;
-        DarkTheme.IsChecked = Settings.Default.DefaultAppTheme == 2;
+        LightTheme.IsChecked = Settings.Default.DefaultAppTheme == (byte)Theme.Light;
+        GrayTheme.IsChecked = Settings.Default.DefaultAppTheme == (byte)Theme.Gray;
+        DarkTheme.IsChecked = Settings.Default.DefaultAppTheme == (byte)Theme.Dark;
         DrawWholePanel.IsChecked = Settings.Default.DrawWholePanel;
         HighlightStationLine.IsChecked = Settings.Default.HighlightStationLine;
         SrtdUrl.Text = Settings.Default.SRTD_URL;
@@ -65,7 +65,7 @@ public partial class SettingsWindow : Window
 
     private async void SaveButton_Click(object sender, RoutedEventArgs e)
     {
-        byte theme = LightTheme.IsChecked == true ? (byte)0 : GrayTheme.IsChecked == true ? (byte)1 : (byte)2;
+        byte theme = LightTheme.IsChecked == true ? (byte)Theme.Light : GrayTheme.IsChecked == true ? (byte)Theme.Gray : (byte)Theme.Dark;
         bool themeChanged = Settings.Default.DefaultAppTheme != theme;
         if (SrtdUrl.Text.Contains('#'))
         {
@@ -151,7 +151,7 @@ public partial class SettingsWindow : Window
     {
         try
         {
-            Settings.Default.RouteViewSettings = "0";
+            Settings.Default.RouteViewSettings = RouteWindow.NoView;
             Settings.Default.Save();
 
             if (Directory.Exists(RouteWindow.CACHE))
