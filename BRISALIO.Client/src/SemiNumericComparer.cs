@@ -12,8 +12,8 @@ namespace BRISALIO.Client
 
             if (isNumber1 && isNumber2)
             {
-                if ((number1) > (number2)) return 1;
-                if ((number1) < (number2)) return -1;
+                if (number1 > number2) return 1;
+                if (number1 < number2) return -1;
                 return 0;
             }
 

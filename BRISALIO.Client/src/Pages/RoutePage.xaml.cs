@@ -253,7 +253,7 @@ namespace BRISALIO.Client.Pages
                         {
                             if (circle.ToolTip is ToolTip tooltip)
                             {
-                                if (tooltip.Content?.ToString() == dispatcherInfo?.ToString())
+                                if (tooltip.Content?.ToString() == dispatcherInfo)
                                 {
                                     continue;
                                 }

@@ -41,7 +41,7 @@ namespace BRISALIO.Client.Windows
         protected override void OnSourceInitialized(EventArgs e)
         {
             WindowHelper.SetHWAcceleration(this);
-            Dispatcher.Invoke(new Action(InvalidateVisual), System.Windows.Threading.DispatcherPriority.Render);
+            Dispatcher.Invoke(InvalidateVisual, System.Windows.Threading.DispatcherPriority.Render);
             base.OnSourceInitialized(e);
         }
 
